@@ -5,7 +5,7 @@ using UnityEngine;
 namespace OdinArchitect
 {
     /// <summary>
-    /// Holds the config entries; how they are bound is not shown here.
+    /// Holds the config entries; the plugin's Awake binds them.
     /// </summary>
     internal static class PlanterConfig
     {

@@ -1,0 +1,26 @@
+using System;
+using System.Linq;
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using UnityEngine;
+
+namespace OdinArchitect.Example
+{
+    /// <summary>
+    /// Plays the host's part: builds a small world, starts the stand-in BepInEx loader on the stand-in and plugin
+    /// assemblies, then plays the game's calls that the plugin patches.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main()
+        {
+            World.Tile(Vector3.zero, 32f, Heightmap.Biome.Mountain);
+            Piece planter = World.Planter(Vector3.zero);
+            World.Camera(new Vector3(0.5f, 5f, 0f), Vector3.down);
+
+            Chainloader.Start(typeof(Player).Assembly, typeof(OdinArchitectPlugin).Assembly);
+            Console.WriteLine("Patched: " + string.Join(", ", Harmony.GetAllPatchedMethods()
+                .Select(m => m.DeclaringType.Name + "." + m.Name).OrderBy(n => n)));
+        }
+    }
+}
