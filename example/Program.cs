@@ -21,6 +21,21 @@ namespace OdinArchitect.Example
             Chainloader.Start(typeof(Player).Assembly, typeof(OdinArchitectPlugin).Assembly);
             Console.WriteLine("Patched: " + string.Join(", ", Harmony.GetAllPatchedMethods()
                 .Select(m => m.DeclaringType.Name + "." + m.Name).OrderBy(n => n)));
+
+            // Placement: a Meadows seed ghost aimed at the planter on the Mountain tile, then at bare ground beside it.
+            Player player = World.Player(World.Plant("Turnip ghost", Vector3.zero, Heightmap.Biome.Meadows, ghost: true));
+            Place(player, new Vector3(0.5f, 5f, 0f), "at the planter");
+            Place(player, new Vector3(3f, 5f, 0f), "beside the planter");
+        }
+
+        /// <summary>One frame of placement with the camera looking straight down from above.</summary>
+        private static void Place(Player player, Vector3 camera, string where)
+        {
+            World.Camera(camera, Vector3.down);
+            Time.frameCount++;
+            Time.unscaledTime++;
+            player.UpdatePlacementGhost();
+            Console.WriteLine($"Ghost aimed {where}: at {player.m_placementGhost.transform.position}, {player.m_placementStatus}");
         }
     }
 }
