@@ -26,6 +26,32 @@ namespace OdinArchitect.Example
             Player player = World.Player(World.Plant("Turnip ghost", Vector3.zero, Heightmap.Biome.Meadows, ghost: true));
             Place(player, new Vector3(0.5f, 5f, 0f), "at the planter");
             Place(player, new Vector3(3f, 5f, 0f), "beside the planter");
+
+            // Growing: Meadows plants under a roof over the planter, in its soil and on bare ground beside it.
+            World.Box("roof", new Vector3(0f, 3f, 0f), new Vector3(4f, 0.2f, 4f), "piece");
+            Plant turnip = World.Plant("Turnip", new Vector3(-0.3f, 0.45f, 0f), Heightmap.Biome.Meadows);
+            Plant carrot = World.Plant("Carrot", new Vector3(3f, 0f, 1f), Heightmap.Biome.Meadows);
+            Grow(turnip);
+            Grow(carrot);
+            Plant onion = World.Plant("Onion", new Vector3(-0.1f, 0.45f, 0.1f), Heightmap.Biome.Meadows);
+            Grow(onion);
+
+            foreach (Vector3 from in new[] { new Vector3(-0.5f, 0.45f, 0.5f), new Vector3(3f, 2f, 2f) })
+            {
+                StaticPhysics stone = new GameObject("Stone").AddComponent<StaticPhysics>();
+                stone.transform.position = from;
+                stone.Fall();
+                Console.WriteLine($"Stone let fall at {from}: now at {stone.transform.position}");
+            }
+            bool groundInfo = new GameObject("clutter").AddComponent<ClutterSystem>()
+                .GetGroundInfo(new Vector3(100f, 0f, 100f), out _, out _, out _, out _);
+            Console.WriteLine($"Ground info off every tile: {groundInfo}");
+        }
+
+        private static void Grow(Plant plant)
+        {
+            plant.UpdateHealth();
+            Console.WriteLine($"{plant.name} at {plant.transform.position}: {plant.m_status}");
         }
 
         /// <summary>One frame of placement with the camera looking straight down from above.</summary>
