@@ -46,6 +46,14 @@ namespace OdinArchitect.Example
             bool groundInfo = new GameObject("clutter").AddComponent<ClutterSystem>()
                 .GetGroundInfo(new Vector3(100f, 0f, 100f), out _, out _, out _, out _);
             Console.WriteLine($"Ground info off every tile: {groundInfo}");
+
+            // Demolition by the planter's owner; the Onion belongs to another client.
+            onion.GetComponent<ZNetView>().m_isOwner = false;
+            planter.GetComponent<WearNTear>().Destroy();
+            foreach (Plant plant in new[] { turnip, onion, carrot })
+                Console.WriteLine($"After demolition, {plant.name}: {(plant != null ? "standing" : "gone")}");
+            Console.WriteLine("On the ground: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<GameObject>()
+                .Where(g => g.name.EndsWith(" seeds")).Select(g => $"{g.name} at {g.transform.position}")));
         }
 
         private static void Grow(Plant plant)

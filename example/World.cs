@@ -19,9 +19,10 @@ namespace OdinArchitect.Example
             return go;
         }
 
-        /// <summary>A square terrain tile whose top is at the center's height.</summary>
+        /// <summary>A square terrain tile whose top is at the center's height, with the world's network scene.</summary>
         public static Heightmap Tile(Vector3 center, float width, Heightmap.Biome biome)
         {
+            if (ZNetScene.instance == null) ZNetScene.instance = new GameObject("netscene").AddComponent<ZNetScene>();
             GameObject go = Box("terrain", center - new Vector3(0f, 0.5f, 0f), new Vector3(width, 1f, width), "terrain");
             go.transform.position = center;
             Heightmap tile = go.AddComponent<Heightmap>();
@@ -39,7 +40,6 @@ namespace OdinArchitect.Example
 
         public static Player Player(Plant ghost)
         {
-            if (ZNetScene.instance == null) ZNetScene.instance = new GameObject("netscene").AddComponent<ZNetScene>();
             Player player = new GameObject("player").AddComponent<Player>();
             player.m_placementGhost = ghost.gameObject;
             return player;
