@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Advize_PlantEasily;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
@@ -25,6 +26,8 @@ namespace OdinArchitect.Example
             // Placement: a Meadows seed ghost aimed at the planter on the Mountain tile, then at bare ground beside it.
             Player player = World.Player(World.Plant("Turnip ghost", Vector3.zero, Heightmap.Biome.Meadows, ghost: true));
             Place(player, new Vector3(0.5f, 5f, 0f), "at the planter");
+            for (int i = 0; i < GhostGrid.Ghosts.Count; i++)
+                Console.WriteLine($"  PlantEasily grid ghost {i}: at {GhostGrid.Ghosts[i].transform.position}, {GhostGrid.GhostPlacementStatus[i]}");
             Place(player, new Vector3(3f, 5f, 0f), "beside the planter");
 
             // Growing: Meadows plants under a roof over the planter, in its soil and on bare ground beside it.
