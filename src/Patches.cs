@@ -305,7 +305,7 @@ namespace OdinArchitect
             {
                 // Hits come in no fixed order, so the first collider named oa_soil wins; without
                 // one the height stays as it was.
-                if (Down[i].collider != null && Down[i].collider.name == "oa_soil")
+                if (Down[i].collider != null && Down[i].collider.name == PlanterSoil.SoilName)
                 {
                     __result.y = Down[i].point.y;
                     return;
